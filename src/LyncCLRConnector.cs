@@ -87,6 +87,35 @@ namespace LyncPlus
 		string m_strGroupBaseURL=null;
 		string m_strConfigXML=null;
 
+		public LyncCLRConnector()
+		{
+			InitializeComponent();
+			m_pLyncActionMenuObjDictionary = new Dictionary<string, LyncActionMenuObj>();
+			m_pLyncConversationDictionary = new Dictionary<Conversation, LyncConversation>();
+			m_pAppXmlDoc = new XmlDocument();
+			m_pTangramManager = TangramManager.GetTangramManager();
+		}
+		/// <summary>
+		/// Releases what the constructor created.
+		/// </summary>
+		private void LyncCLRConnector_Destroyed(object sender, EventArgs e)
+		{
+			foreach(LyncActionMenuObj pLyncActionMenuObj in m_pLyncActionMenuObjDictionary.Values) {
+				pLyncActionMenuObj.Dispose();
+			}
+			m_pLyncActionMenuObjDictionary.Clear();
+			foreach(LyncConversation pLyncConversation in m_pLyncConversationDictionary.Values) {
+				pLyncConversation.Dispose();
+			}
+			m_pLyncConversationDictionary.Clear();
+			m_pAppXmlDoc.RemoveAll();
+		}
+		private void disposeCLRResource()
+		{
+			if(components != null) {
+				components.Dispose();
+			}
+		}
 		private void InitializeComponent()
 		{
 			SuspendLayout();

@@ -104,6 +104,11 @@ namespace LyncPlus
 			HandleCreated += new EventHandler(LyncLocalHistoryCtrl_Created);
 			HandleDestroyed += new EventHandler(LyncLocalHistoryCtrl_Destroyed);
 		}
+		private void LyncLocalHistoryCtrl_Load(object sender, EventArgs e)
+		{
+			// The host node is the node TangramManager is creating when this control loads.
+			m_pHostNode = TangramManager.GetTangramManager().CreatingNode;
+		}
 		private void LyncLocalHistoryCtrl_Created(object sender, EventArgs e)
 		{
 		}

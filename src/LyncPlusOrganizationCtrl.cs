@@ -12,13 +12,12 @@ using System.Drawing.Drawing2D;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 
-using TangramControls.TangramControls;
 namespace LyncPlus
 {
     /// <summary>
     /// Lync通讯录控件
     /// </summary>
-    public partial class LyncPlusOrganizationCtrl : TangramControls.TangramControls.LyncMainUICtrl
+    public partial class LyncPlusOrganizationCtrl : LyncMainUICtrl
     {
 
         #region "成员变量"
@@ -852,6 +851,7 @@ namespace LyncPlus
         }
         private void LoadGroupMenu()
         {
+            AddRightMenu(LyncCLRConnector.m_strGroupMenu);
         }
         /// <summary>
         /// 获取最顶级的父节点

@@ -14,6 +14,11 @@ namespace LyncPlus
 	{
 		private const uint WM_COMMAND = 0x0111;
 
+		public LyncplusConversationCtrl()
+		{
+			InitializeComponent();
+			m_pLyncPlusInfoDictionary = new Dictionary<string,string>();
+		}
 		public string m_strGroupXML;
 		public string GroupXML  {
 		    get { return m_strGroupXML;}
