@@ -213,6 +213,7 @@ namespace LyncPlus
                         strData = strData.Substring(strData.IndexOf("</Org>") + prOrg.Length);
                         listInitOrg.Add(perOrg);
                         ++intColonIndex;
+                        begIndex = strData.IndexOf("<Org>");
                     }
                 }
              
@@ -576,7 +577,6 @@ namespace LyncPlus
                                 }
                                   
                             }
-                            listVisNodes.Clear();
                         }
                     }
                 }
@@ -954,6 +954,7 @@ namespace LyncPlus
                                     if (strMobile != "")
                                     {
                                         strUser = strMobile;
+                                        LyncPlusOrganTreeCtrl.DoDragDrop(strUser, DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link);
                                     }
                                     else
                                     {
