@@ -94,6 +94,7 @@ namespace LyncPlus
 			m_pLyncConversationDictionary = new Dictionary<Conversation, LyncConversation>();
 			m_pAppXmlDoc = new XmlDocument();
 			m_pTangramManager = TangramManager.GetTangramManager();
+			new LyncConnector(LyncClient.GetClient().ConversationManager);
 		}
 		/// <summary>
 		/// Releases what the constructor created.

@@ -57,9 +57,6 @@ namespace LyncPlus
             String strURI = null;
             try
             {
-                // Reads the static automation field, which is never assigned in the shown code; if
-                // it is null the catch ends the method before the participant handlers are
-                // detached.
                 w = m_pAutomation.GetConversationWindow(e.Conversation);
                 int count = e.Conversation.Participants.Count;
                 // The message handler is removed only when more than one participant remains; with
@@ -168,6 +165,19 @@ namespace LyncPlus
         #endregion
         static LyncConnector()
         {
+        }
+        public LyncConnector(ConversationManager pManager)
+        {
+            m_pAutomation = LyncClient.GetAutomation();
+            m_pManager = pManager;
+            m_pMessageSentEvent = Participant_InstantMessageReceived;
+            m_pContactInformationChangedEvent = Contact_ContactInformationChanged;
+            m_pParticipantCollectionAddEvent = Conversation_ParticipantAdded;
+            m_pParticipantCollectionRemovedEvent = Conversation_ParticipantRemoved;
+            m_pConversationAdded = ConversationManager_ConversationAdded;
+            m_pConversationRemoved = ConversationManager_ConversationRemoved;
+            m_pManager.ConversationAdded += m_pConversationAdded;
+            m_pManager.ConversationRemoved += m_pConversationRemoved;
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace LyncPlus
 {
     using System;
+    using System.Linq;
     using System.Drawing;
     using System.Windows.Forms;
     using System.Runtime.InteropServices;
@@ -11,10 +12,6 @@ namespace LyncPlus
     {
         private String m_strGroupUrl;
         private String m_strGroupID;
-        /// <summary>
-        /// Never assigned in the shown code, so the indexer returns an empty string while it stays
-        /// null.
-        /// </summary>
         private LyncplusConversationCtrl m_pHostLyncplusIMCtrl;
         private TangramNode m_pHostNode;
 
@@ -159,6 +156,8 @@ namespace LyncPlus
         {
             // The host node is the node TangramManager is creating when this control loads.
             m_pHostNode = TangramManager.GetTangramManager().CreatingNode;
+            // The toolbar of the conversation window this view sits in.
+            m_pHostLyncplusIMCtrl = TopLevelControl.Controls.Find("LyncplusConversationCtrl", true).FirstOrDefault() as LyncplusConversationCtrl;
         }
 
         protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)

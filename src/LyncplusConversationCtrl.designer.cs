@@ -64,9 +64,7 @@ namespace LyncPlus
 		public LyncLocalHistoryCtrl LocalHistoryCtrl {
 		    get { return m_pHostLocalHistoryCtrl;}
 		    set {
-				if(m_pHostLocalHistoryCtrl != null) {
-					m_pHostLocalHistoryCtrl = value;
-				}
+				m_pHostLocalHistoryCtrl = value;
 			}
 		}
 		public void SendMessage (string messageToSend)

@@ -194,11 +194,11 @@ namespace Microsoft.Lync.Model.Extensibility
             return m_pWindows[pConversation] = new ConversationWindow(hWnd);
         }
 
+        /// <summary>The window of the conversation, or null when it has none.</summary>
         public ConversationWindow GetConversationWindow(Conversation.Conversation pConversation)
         {
             ConversationWindow pWindow;
-            if (pConversation == null || !m_pWindows.TryGetValue(pConversation, out pWindow))
-                throw new LyncClientException("The conversation has no window");
+            m_pWindows.TryGetValue(pConversation, out pWindow);
             return pWindow;
         }
     }
