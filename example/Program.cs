@@ -24,14 +24,14 @@ namespace LyncPlusExample
             TangramManager pManager = TangramManager.GetTangramManager();
             LyncClient pClient = LyncClient.GetClient();
 
-            Form pMainWindow = new Form { Text = "LyncPlus", Size = new Size(360, 520) };
+            Form pMainWindow = new Form { Text = "LyncPlus", Size = new Size(360, 520), StartPosition = FormStartPosition.Manual, Location = new Point(20, 20) };
             pMainWindow.Controls.Add(new LyncCLRConnector { Visible = false });
             pManager.CreatingNode = new TangramNode();
             pMainWindow.Controls.Add(new LyncPlusOrganizationCtrl { Dock = DockStyle.Fill });
 
             Conversation pConversation = pClient.ConversationManager.AddConversation();
             pConversation.AddParticipant(pClient.ContactManager.GetContactByUri("sip:zhangsan@lyncplus.test"));
-            ConversationWindow pConversationWindow = new ConversationWindow { Text = "会话窗口", Size = new Size(360, 240) };
+            ConversationWindow pConversationWindow = new ConversationWindow { Text = "会话窗口", Size = new Size(360, 240), StartPosition = FormStartPosition.Manual, Location = new Point(400, 20) };
             LyncClient.GetAutomation().AddConversationWindow(pConversation, pConversationWindow.Handle);
             pManager.CreatingNode = new TangramNode();
             LyncplusConversationCtrl pToolbar = new LyncplusConversationCtrl { Conversation = pConversation, Dock = DockStyle.Top };
