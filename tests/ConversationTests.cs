@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LyncPlus;
@@ -14,7 +13,7 @@ public class ConversationTests
 {
     static Conversation NewConversation(params string[] uris)
     {
-        ExampleHost.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"));
+        Host.LoadExampleData();
         LyncClient client = LyncClient.GetClient();
         Conversation conversation = client.ConversationManager.AddConversation();
         foreach (string uri in uris)

@@ -38,10 +38,16 @@ static class Host
         return m.Result;
     }
 
+    /// <summary>Fills the client and the controls' shared data from the example's data file.</summary>
+    public static void LoadExampleData()
+    {
+        ExampleHost.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"));
+    }
+
     /// <summary>Loads the example's data and shows the address book in the form.</summary>
     public static LyncPlusOrganizationCtrl ShowAddressBook(Form form)
     {
-        ExampleHost.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"));
+        LoadExampleData();
         LyncPlusOrganizationCtrl book = new LyncPlusOrganizationCtrl { Dock = DockStyle.Fill };
         form.Size = new Size(300, 500);
         form.Controls.Add(book);

@@ -115,7 +115,6 @@ namespace Microsoft.Lync.Model
     public class ContactSubscription
     {
         public List<Contact> Contacts { get; } = new List<Contact>();
-        public List<ContactInformationType> SubscribedInformation { get; } = new List<ContactInformationType>();
 
         public void AddContact(Contact pContact)
         {
@@ -128,10 +127,9 @@ namespace Microsoft.Lync.Model
             Contacts.Remove(pContact);
         }
 
+        /// <summary>A contact's information here is always current, so there is nothing more to fetch.</summary>
         public void Subscribe(ContactSubscriptionRefreshRate rate, IEnumerable<ContactInformationType> types)
         {
-            SubscribedInformation.Clear();
-            SubscribedInformation.AddRange(types);
         }
     }
 
