@@ -18,7 +18,7 @@ namespace LyncPlus
         [DllImport("user32.dll")]
         private static extern IntPtr GetParent(IntPtr hWnd);
         [DllImport("user32.dll")]
-        private static extern int SendMessageW(IntPtr hWnd, uint Msg, uint wParam, int lParam);
+        private static extern IntPtr SendMessageW(IntPtr hWnd, uint Msg, uint wParam, int lParam);
         [DllImport("user32.dll")]
         private static extern IntPtr GetAncestor(IntPtr hWnd, uint gaFlags);
         [DllImport("user32.dll")]
@@ -43,7 +43,7 @@ namespace LyncPlus
         {
             get
             {
-                int iRet;
+                IntPtr iRet;
                 IntPtr pParentHandle;
                 IntPtr pFrameHandle;
                 // Reading Handle creates the window if it does not exist yet.
@@ -64,8 +64,8 @@ namespace LyncPlus
                 // The reply to message 5238 is treated as a pointer to a UTF-16 string; zero means
                 // no data and yields null.
                 iRet = SendMessageW(pFrameHandle, 5238, 0, 0);
-                if (iRet != 0)
-                    return (Marshal.PtrToStringUni((IntPtr)iRet));
+                if (iRet != IntPtr.Zero)
+                    return (Marshal.PtrToStringUni(iRet));
                 return (null);
             }
         }

@@ -91,7 +91,7 @@ namespace LyncPlus
 				if(pConversation != null &&
 					( pConversation.CanInvoke(Microsoft.Lync.Model.Conversation.ConversationAction.AddImModality) == true)) {
 					AsyncCallback pMergeCallback = MergeConversationCallback;
-					pConversation.BeginMerge(m_pHostConversation, Microsoft.Lync.Model.Conversation.ModalityTypes.InstantMessage,pMergeCallback, m_pHostConversation);
+					pConversation.BeginMerge(m_pHostConversation, Microsoft.Lync.Model.Conversation.ModalityTypes.InstantMessage,pMergeCallback, pConversation);
 				}
 			}
 			catch(LyncClientException ) {
@@ -201,17 +201,29 @@ namespace LyncPlus
 		}
 		private void HistoryButton_Click(object sender, System.EventArgs e)
 		{
-			System.IntPtr hWnd = ConversationWin.Handle;
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			System.IntPtr hWnd = pConverWin.Handle;
 			Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,10000,0);
 		}
 		private void ScreenClipButton_Click(object sender, System.EventArgs e)
 		{
-			IntPtr hWnd = ConversationWin.Handle;
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			IntPtr hWnd = pConverWin.Handle;
 			Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,16001,0);
 		}
 		private void PictureButton_Click(object sender, System.EventArgs e)
 		{
-			IntPtr hWnd = ConversationWin.Handle;
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			IntPtr hWnd = pConverWin.Handle;
 			LyncPlus.Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,16002,0);
 		}
 		private void LyncplusConversationCtrl_MouseEnter(object sender, System.EventArgs e)

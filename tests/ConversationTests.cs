@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using LyncPlus;
 using LyncPlus.Stubs;
@@ -28,6 +29,19 @@ public class ConversationTests
         public override void ScrollTo2(int x, int y) { Calls.Add(x + "," + y); }
     }
 
+    /// <summary>A conversation window that answers message 5238 with its contact information.</summary>
+    class FrameWindow : Form
+    {
+        public IntPtr Info = Marshal.StringToHGlobalUni("sip:zhangsan@lyncplus.test");
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 5238)
+                m.Result = Info;
+            else
+                base.WndProc(ref m);
+        }
+    }
+
     [Fact]
     public void ToolbarSendsMergesAndKeepsUsersData()
     {
@@ -49,6 +63,7 @@ public class ConversationTests
     public void ToolbarButtonsSendWmCommandToTheConversationWindow()
     {
         WindowCalls.Register();
+        LyncplusConversationCtrl windowless = new LyncplusConversationCtrl();
         using (ConversationWindow window = new ConversationWindow())
         {
             Conversation conversation = NewConversation("sip:zhangsan@lyncplus.test");
@@ -58,6 +73,7 @@ public class ConversationTests
             window.Show();
             foreach (var button in new[] { Tuple.Create("HistoryButton", 10000), Tuple.Create("ScreenClipButton", 16001), Tuple.Create("PictureButton", 16002) })
             {
+                Host.Field<ToolStripButton>(windowless, button.Item1).PerformClick();
                 Host.Field<ToolStripButton>(toolbar, button.Item1).PerformClick();
                 Assert.Equal(button.Item2, window.LastCommand);
             }
@@ -93,7 +109,7 @@ public class ConversationTests
     public void IMViewReachesTheToolbarOfItsWindowAndClosesTheWindow()
     {
         WindowCalls.Register();
-        Form window = new Form();
+        FrameWindow window = new FrameWindow();
         LyncplusConversationCtrl toolbar = new LyncplusConversationCtrl();
         toolbar["user"] = "张三";
         LyncIMUICtrl im = new LyncIMUICtrl();
@@ -104,6 +120,8 @@ public class ConversationTests
         window.Show();
         Assert.Same(toolbar, im.LyncplusIMCtrl);
         Assert.Equal("张三", im["user"]);
+        Assert.Equal("sip:zhangsan@lyncplus.test", im.ContactInfo);
+        Marshal.FreeHGlobal(window.Info);
         im.CloseConversation();
         Assert.False(window.IsDisposed);
         Application.DoEvents();

@@ -111,6 +111,8 @@ namespace Microsoft.Lync.Model.Conversation
         public void EndMerge(IAsyncResult ar)
         {
             Conversation[] pPair = (Conversation[])((CompletedResult)ar).Data;
+            if (pPair[0] != this)
+                throw new ArgumentException("The merge was begun on another conversation.");
             foreach (Participant pParticipant in new List<Participant>(pPair[0].Participants)) {
                 pPair[0].RemoveParticipant(pParticipant);
                 pPair[1].AddParticipant(pParticipant.Contact);

@@ -22,10 +22,11 @@ intptr_t GetAncestor(intptr_t hwnd, uint32_t flags)
     return handler(1, hwnd, flags, 0, 0);
 }
 
-/* Callers pass 32-bit handles and parameters, so only the low halves are read. */
-int32_t SendMessageW(uint32_t hwnd, uint32_t msg, int32_t wparam, int32_t lparam)
+/* Callers pass 32-bit handles and parameters, so only the low halves are read. The reply is
+ * returned whole, since it may be a pointer. */
+intptr_t SendMessageW(uint32_t hwnd, uint32_t msg, int32_t wparam, int32_t lparam)
 {
-    return (int32_t)handler(2, hwnd, msg, wparam, lparam);
+    return handler(2, hwnd, msg, wparam, lparam);
 }
 
 int32_t PostMessageW(uint32_t hwnd, uint32_t msg, int32_t wparam, int32_t lparam)
