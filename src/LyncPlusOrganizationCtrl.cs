@@ -35,7 +35,7 @@ namespace LyncPlus
         private ToolStripMenuItem addFriendStrip;
         private Label lblMSG;
         private System.ComponentModel.IContainer components;
-        private static bool treeState;
+        private static bool treeState = true;
         private bool m_bCheck;
         private bool m_bGroupCtrl = false;
         //获取当前层面在展开状态的最后一个节点
@@ -165,7 +165,7 @@ namespace LyncPlus
                             string name = strData.Substring(strConName.Length + begIndex, indexUser - strConName.Length);
                             if (name == "")
                             {
-                                LyncPlusOrganTreeCtrl.Nodes.Add(user, user);
+                                LyncPlusOrganTreeCtrl.Nodes[0].Nodes.Add(user, user);
                             }
                             else
                             {
@@ -839,7 +839,8 @@ namespace LyncPlus
                     strArrPara = new string[] { strLabelClassName, strLabelMethodName, strLabelError };
                     responseError = indxTrue + 3;
                     contextMenuStripCon.Items[responseError].Tag = strArrPara;
-                    contextMenuStripCon.Items[responseError].Image = new Bitmap(Application.StartupPath + "/image/" + strLabelICO);
+                    if (File.Exists(Application.StartupPath + "/image/" + strLabelICO))
+                        contextMenuStripCon.Items[responseError].Image = new Bitmap(Application.StartupPath + "/image/" + strLabelICO);
                     result = result.Substring(result.IndexOf("</Action>") + strLabelActionLength);
                     ++indxTrue;
                 }
@@ -1362,7 +1363,7 @@ namespace LyncPlus
                     readClass = "";
                     strs = new object[] { readClass };
                     objMethodEx = mthodClass.GetMethod(url);
-                    dicMemberInfo.Add(mthodClass.FullName, objMethodEx);
+                    dicMemberInfo.Add(mclassName, objMethodEx);
                     strResultEx = objMethodEx.Invoke(objInstance, strs).ToString();
                     int iLength = strResultEx.Length;
                     this.contextMenuStripCon.Items.Clear();
@@ -1577,7 +1578,7 @@ namespace LyncPlus
             }
             for (i = 0; i < listNodes.lstSubscibe.Count; i++)
             {
-                for (j = 0; j < lstConsForSub.Count; j++)
+                for (j = lstConsForSub.Count - 1; j >= 0; j--)
                 {
                     if (lstConsForSub[j].Name == listNodes.lstSubscibe[i].Name)
                     {
