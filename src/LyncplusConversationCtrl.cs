@@ -1,202 +1,265 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Microsoft.Lync;
+using Microsoft.Lync.Model;
+using Microsoft.Lync.Model.Conversation;
+using Microsoft.Lync.Model.Extensibility;
+using System.Diagnostics.CodeAnalysis;
+using TangramCLR;
+
 namespace LyncPlus
 {
-	/// <summary>
-	/// Raises sign-in, sign-out, exit, command and messenger-connect events to subscribers; each
-	/// event keeps its own private delegate field.
-	/// </summary>
-	public class UCExtManager
+	public class LyncplusConversationCtrl : UserControl
 	{
-		public delegate void ConnectMessenger(object pMessenger);
-		public delegate void UCApplicationExit();
-		public delegate void UCCommandNotify(string strWndClassName, IntPtr hWnd, IntPtr CmdValue);
-		public delegate void UC_Signin(string LoginName, string LoginUri);
-		public delegate void UC_Signout();
-		private ConnectMessenger aic;
-		public event ConnectMessenger OnConnectMessenger {
-			// Synchronized add/remove lock on this instance, so concurrent subscriptions do not
-			// lose a combined delegate.
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add {
-				aic = (ConnectMessenger)System.Delegate.Combine(aic, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove {
-				aic = (ConnectMessenger)System.Delegate.Remove(aic, value);
-			}
-		}
-		protected void raise_OnConnectMessenger(object value0)
-		{
-			// Copying the field first means a handler removed on another thread cannot turn the
-			// invocation into a null call.
-			ConnectMessenger e = aic;
-			if (e !=  null) {
-				e(value0);
-			}
-		}
-		/// <summary>
-		/// Public twin of the protected raise method so outside code can fire the event; both read
-		/// the same field.
-		/// </summary>
-		public void Fire_OnConnectMessenger(object pMessenger)
-		{
-			ConnectMessenger e = aic;
-			if (e !=  null) {
-				e(pMessenger);
-			}
-		}
-		private UCApplicationExit aid;
-		public event UCApplicationExit OnUCApplicationExit {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add {
-				aid = (UCApplicationExit)System.Delegate.Combine(aid, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove {
-				aid = (UCApplicationExit)System.Delegate.Remove(aid, value);
-			}
-		}
-		protected void raise_OnUCApplicationExit()
-		{
-			UCApplicationExit e = aid;
-			if (e !=  null) {
-				e();
-			}
-		}
-		public void Fire_OnUCApplicationExit()
-		{
-			UCApplicationExit e = aid;
-			if (e !=  null) {
-				e();
-			}
-		}
-		private UCCommandNotify aie;
-		public event UCCommandNotify OnUCCommandNotify {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add {
-				aie = (UCCommandNotify)System.Delegate.Combine(aie, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove {
-				aie = (UCCommandNotify)System.Delegate.Remove(aie, value);
-			}
-		}
-		protected void raise_OnUCCommandNotify(string value0, IntPtr value1, IntPtr value2)
-		{
-			UCCommandNotify e = aie;
-			if (e !=  null) {
-				e(value0, value1, value2);
-			}
-		}
-		public void Fire_OnUCCommandNotify(string strWndClassName, IntPtr hWnd, IntPtr CmdValue)
-		{
-			UCCommandNotify e = aie;
-			if (e !=  null) {
-				e(strWndClassName, hWnd, CmdValue);
-			}
-		}
-		/// <summary>
-		/// Default returns the URI unchanged; overrides may rewrite it.
-		/// </summary>
-		public virtual string PhoneNumberSwitch(string bstrUri)
-		{
-			return bstrUri;
-		}
-		private UC_Signin aif;
-		public event UC_Signin OCOnSignin {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add {
-				aif = (UC_Signin)System.Delegate.Combine(aif, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove {
-				aif = (UC_Signin)System.Delegate.Remove(aif, value);
-			}
-		}
-		protected void raise_OCOnSignin(string value0, string value1)
-		{
-			UC_Signin e = aif;
-			if (e !=  null) {
-				e(value0, value1);
-			}
-		}
-		public void Fire_OnSignin(string LoginName, string LoginUri)
-		{
-			UC_Signin e = aif;
-			if (e !=  null) {
-				e(LoginName, LoginUri);
-			}
-		}
-		private UC_Signout aig;
-		/// <summary>
-		/// The event and the Fire_OnSingnout spelling must stay in step with subscribers that use
-		/// these exact names.
-		/// </summary>
-		public event UC_Signout OCOnSingnout {
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add {
-				aig = (UC_Signout)System.Delegate.Combine(aig, value);
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove {
-				aig = (UC_Signout)System.Delegate.Remove(aig, value);
-			}
-		}
-		protected void raise_OCOnSingnout()
-		{
-			UC_Signout e = aig;
-			if (e !=  null) {
-				e();
-			}
-		}
-		public void Fire_OnSingnout()
-		{
-			UC_Signout e = aig;
-			if (e !=  null) {
-				e();
-			}
-		}
-	}
+		private const uint WM_COMMAND = 0x0111;
 
-	/// <summary>
-	/// Holds per chat window state; the pointer field requires unsafe code and starts null.
-	/// </summary>
-	public class UCIMWndExtender
-	{
-		private string m_strSender;
-		public string Sender {
-			get { return m_strSender; }
-			set { m_strSender = value; }
-		}
-		public unsafe CUCPlusIMWnd * m_pCUCPlusIMWnd;
-		private string m_strOfflineMsgFailedTips;
-		private string m_strReceivedMsg;
-		public object MessengerConversationWndAdvanced;
-		/// <summary>
-		/// Every string starts empty rather than null; m_strReceivedMsg is not set here and stays
-		/// null.
-		/// </summary>
-		public unsafe UCIMWndExtender()
+		public LyncplusConversationCtrl()
 		{
-			string szEmpty=new string('\0',0);
-			m_strSender=szEmpty;
-			m_strOfflineMsgFailedTips=szEmpty;
-			m_pCUCPlusIMWnd=null;
-			MessengerConversationWndAdvanced=null;
+			InitializeComponent();
+			m_pLyncPlusInfoDictionary = new Dictionary<string,string>();
 		}
-		/// <summary>
-		/// Empty virtual hooks; subclasses override them.
-		/// </summary>
-		public virtual void OnSendOffLineMesseager(string strUri, string strTxtType, string strMsg)
+		public string m_strGroupXML;
+		public string GroupXML  {
+		    get { return m_strGroupXML;}
+		}
+		public IntPtr m_nHandle=(IntPtr)0;
+		Dictionary<string,string> m_pLyncPlusInfoDictionary;
+		[System.Runtime.CompilerServices.IndexerName("UsersData")]
+		public string this[string strKey]  {
+		    get 	{
+				string value_1;
+				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out value_1))) {
+					return "";
+				}
+				return value_1;
+			}
+		    set 			{
+				string value_1;
+				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out value_1))) {
+					m_pLyncPlusInfoDictionary[strKey]=value;
+				}
+			}
+		}
+		string m_strGroupID;
+		string m_strGroupName;
+		ApplicationRegistration m_pApplicationRegistration;
+		Conversation m_pHostConversation=null;
+		public Conversation Conversation  {
+		  set { m_pHostConversation=value;}
+		}
+		public ConversationWindow ConversationWin {
+		    get    {
+				try	{
+					LyncClient pClient = LyncClient.GetClient();
+					ConversationWindow pConverWin = LyncClient.GetAutomation().GetConversationWindow(m_pHostConversation);
+					return pConverWin;
+				}
+				catch(Exception ) {
+					return null;
+				}
+			}
+		}
+		LyncLocalHistoryCtrl m_pHostLocalHistoryCtrl = null;
+		public LyncLocalHistoryCtrl LocalHistoryCtrl {
+		    get { return m_pHostLocalHistoryCtrl;}
+		    set {
+				m_pHostLocalHistoryCtrl = value;
+			}
+		}
+		public void SendMessage (string messageToSend)
+		{
+			try {
+				Microsoft.Lync.Model.Conversation.InstantMessageModality pInstantMessageModal;
+				Dictionary<InstantMessageContentType, string> payload = new Dictionary<InstantMessageContentType, string>();
+				payload.Add(InstantMessageContentType.PlainText, messageToSend);
+				pInstantMessageModal = (InstantMessageModality)m_pHostConversation.Modalities[ModalityTypes.InstantMessage];
+				if(pInstantMessageModal != null &&
+					(pInstantMessageModal.CanInvoke(ModalityAction.SendInstantMessage)== true)) {
+					AsyncCallback pCallback = SendMessageCallbackW;
+					var pMsgComplete = pInstantMessageModal.
+						BeginSendMessage(payload, pCallback, m_pHostConversation);
+				}
+
+			}
+			catch(LyncClientException) {
+			}
+		}
+		public void MergeConversation(Conversation pConversation)
+		{
+			try {
+				if(pConversation != null &&
+					( pConversation.CanInvoke(Microsoft.Lync.Model.Conversation.ConversationAction.AddImModality) == true)) {
+					AsyncCallback pMergeCallback = MergeConversationCallback;
+					pConversation.BeginMerge(m_pHostConversation, Microsoft.Lync.Model.Conversation.ModalityTypes.InstantMessage,pMergeCallback, pConversation);
+				}
+			}
+			catch(LyncClientException ) {
+			}
+		}
+		private static void SendMessageCallbackW(IAsyncResult ar)
+		{
+			if(ar.IsCompleted == true) {
+				try {
+					InstantMessageModality pInstantMessageModal = (InstantMessageModality)((Conversation)ar.AsyncState).Modalities[ModalityTypes.InstantMessage];
+					if(pInstantMessageModal != null) {
+						pInstantMessageModal.EndSendMessage(ar);
+
+					}
+				}
+				catch(LyncClientException ) {
+				}
+			}
+		}
+		private static void MergeConversationCallback(IAsyncResult ar)
+		{
+			if(ar.IsCompleted == true) {
+				try {
+					Conversation pConversation = (Conversation)ar.AsyncState;
+					if(pConversation != null) {
+						pConversation.EndMerge(ar);
+					}
+				}
+				catch(LyncClientException ) {
+				}
+			}
+		}
+		private static unsafe void BeginExtensibilityWindowCallBack(IAsyncResult ar)
+		{
+			try {
+				if(ar.IsCompleted == true) {
+					ConversationWindow pConverWin = (ConversationWindow)ar.AsyncState;
+					WindowHandle * hwnd=(WindowHandle *)(int)pConverWin.Handle.ToInt64();
+					pConverWin.EndOpenExtensibilityWindow(ar);
+				}
+			}
+			catch(Exception ) {
+			}
+		}
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(LyncplusConversationCtrl));
+			this.LyncPlusToolStrip = new System.Windows.Forms.ToolStrip();
+			this.HistoryButton = new System.Windows.Forms.ToolStripButton();
+			this.ScreenClipButton = new System.Windows.Forms.ToolStripButton();
+			this.PictureButton = new System.Windows.Forms.ToolStripButton();
+			this.LyncPlusToolStrip.SuspendLayout();
+			this.SuspendLayout();
+			this.LyncPlusToolStrip.AutoSize = false;
+			this.LyncPlusToolStrip.BackColor = System.Drawing.SystemColors.ButtonHighlight;
+			this.LyncPlusToolStrip.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
+			this.LyncPlusToolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem [] {
+				this.HistoryButton,
+				this.ScreenClipButton,
+				this.PictureButton});
+			this.LyncPlusToolStrip.Location = new System.Drawing.Point(0,0);
+			this.LyncPlusToolStrip.Name = "LyncPlusToolStrip";
+			this.LyncPlusToolStrip.Padding = new System.Windows.Forms.Padding(0,0,1,5);
+			this.LyncPlusToolStrip.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
+			this.LyncPlusToolStrip.Size = new System.Drawing.Size(160,30);
+			this.LyncPlusToolStrip.Stretch = true;
+			this.LyncPlusToolStrip.TabIndex = 0;
+			this.LyncPlusToolStrip.Text = "toolStrip1";
+			this.LyncPlusToolStrip.MouseEnter += new System.EventHandler(LyncPlusToolStrip_MouseEnter);
+			this.HistoryButton.CheckOnClick = true;
+			this.HistoryButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+			this.HistoryButton.Image = (System.Drawing.Image)(resources.GetObject("HistoryButton.Image"));
+
+			this.HistoryButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+			this.HistoryButton.Name = "HistoryButton";
+			this.HistoryButton.Size = new System.Drawing.Size(23,22);
+			this.HistoryButton.Text = "toolStripButton_History";
+			this.HistoryButton.ToolTipText = "历史记录";
+			this.HistoryButton.Click += new System.EventHandler(HistoryButton_Click);
+			this.ScreenClipButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+			this.ScreenClipButton.Image = (System.Drawing.Image)(resources.GetObject("ScreenClipButton.Image"));
+			this.ScreenClipButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+			this.ScreenClipButton.Name = "ScreenClipButton";
+			this.ScreenClipButton.Size = new System.Drawing.Size(23,22);
+			this.ScreenClipButton.Text = "toolStripButton_ScreenClip";
+			this.ScreenClipButton.ToolTipText = "屏幕截图";
+			this.ScreenClipButton.Click += new System.EventHandler(ScreenClipButton_Click);
+			this.PictureButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+			this.PictureButton.Image = (System.Drawing.Image)(resources.GetObject("PictureButton.Image"));
+			this.PictureButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+			this.PictureButton.Name = "PictureButton";
+			this.PictureButton.Size = new System.Drawing.Size(23,22);
+			this.PictureButton.Text = "toolStripButton3";
+			this.PictureButton.ToolTipText = "贴图";
+			this.PictureButton.Click += new System.EventHandler(PictureButton_Click);
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F,12F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.AutoSize = true;
+			this.BackColor = System.Drawing.SystemColors.Window;
+			this.Controls.Add(this.LyncPlusToolStrip);
+			this.Name = "LyncplusConversationCtrl";
+			this.Size = new System.Drawing.Size(160,49);
+			this.MouseEnter += new System.EventHandler(LyncplusConversationCtrl_MouseEnter);
+			this.LyncPlusToolStrip.ResumeLayout(false);
+			this.LyncPlusToolStrip.PerformLayout();
+			this.ResumeLayout(false);
+		}
+		private void HistoryButton_Click(object sender, System.EventArgs e)
+		{
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			System.IntPtr hWnd = pConverWin.Handle;
+			Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,10000,0);
+		}
+		private void ScreenClipButton_Click(object sender, System.EventArgs e)
+		{
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			IntPtr hWnd = pConverWin.Handle;
+			Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,16001,0);
+		}
+		private void PictureButton_Click(object sender, System.EventArgs e)
+		{
+			ConversationWindow pConverWin = ConversationWin;
+			if(pConverWin == null) {
+				return;
+			}
+			IntPtr hWnd = pConverWin.Handle;
+			LyncPlus.Module1.SendMessageW((int)hWnd.ToInt64(),WM_COMMAND,16002,0);
+		}
+		private void LyncplusConversationCtrl_MouseEnter(object sender, System.EventArgs e)
+		{
+			this.Focus();
+		}
+		private void LyncPlusToolStrip_MouseEnter(object sender, System.EventArgs e)
+		{
+			this.LyncPlusToolStrip.Focus();
+		}
+		ToolStripButton HistoryButton;
+		ToolStripButton ScreenClipButton;
+		ToolStripButton PictureButton;
+		protected override void Dispose(bool disposing)
+		{
+			if(disposing == true) {
+				try {
+					disposeCLRResource();
+				}
+				finally {
+					base.Dispose(true);
+				}
+			}
+			else {
+				base.Dispose(false);
+			}
+		}
+
+		private void disposeCLRResource()
 		{
 		}
-		public virtual void OnWinFormClose()
-		{
-		}
-		public virtual void OnInit()
-		{
-		}
+
+		 //必要的设计器变量。
+		private System.ComponentModel.Container components = null;
+		private ToolStrip LyncPlusToolStrip;
+
+
 	}
 }
