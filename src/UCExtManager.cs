@@ -14,26 +14,26 @@ namespace LyncPlus
 		public delegate void UCCommandNotify(string strWndClassName, IntPtr hWnd, IntPtr CmdValue);
 		public delegate void UC_Signin(string LoginName, string LoginUri);
 		public delegate void UC_Signout();
-		private ConnectMessenger aic;
+		private ConnectMessenger m_pConnectMessenger;
 		public event ConnectMessenger OnConnectMessenger {
 			// Synchronized add/remove lock on this instance, so concurrent subscriptions do not
 			// lose a combined delegate.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add {
-				aic = (ConnectMessenger)System.Delegate.Combine(aic, value);
+				m_pConnectMessenger = (ConnectMessenger)System.Delegate.Combine(m_pConnectMessenger, value);
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove {
-				aic = (ConnectMessenger)System.Delegate.Remove(aic, value);
+				m_pConnectMessenger = (ConnectMessenger)System.Delegate.Remove(m_pConnectMessenger, value);
 			}
 		}
-		protected void raise_OnConnectMessenger(object value0)
+		protected void raise_OnConnectMessenger(object pMessenger)
 		{
 			// Copying the field first means a handler removed on another thread cannot turn the
 			// invocation into a null call.
-			ConnectMessenger e = aic;
+			ConnectMessenger e = m_pConnectMessenger;
 			if (e !=  null) {
-				e(value0);
+				e(pMessenger);
 			}
 		}
 		/// <summary>
@@ -42,57 +42,57 @@ namespace LyncPlus
 		/// </summary>
 		public void Fire_OnConnectMessenger(object pMessenger)
 		{
-			ConnectMessenger e = aic;
+			ConnectMessenger e = m_pConnectMessenger;
 			if (e !=  null) {
 				e(pMessenger);
 			}
 		}
-		private UCApplicationExit aid;
+		private UCApplicationExit m_pApplicationExit;
 		public event UCApplicationExit OnUCApplicationExit {
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add {
-				aid = (UCApplicationExit)System.Delegate.Combine(aid, value);
+				m_pApplicationExit = (UCApplicationExit)System.Delegate.Combine(m_pApplicationExit, value);
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove {
-				aid = (UCApplicationExit)System.Delegate.Remove(aid, value);
+				m_pApplicationExit = (UCApplicationExit)System.Delegate.Remove(m_pApplicationExit, value);
 			}
 		}
 		protected void raise_OnUCApplicationExit()
 		{
-			UCApplicationExit e = aid;
+			UCApplicationExit e = m_pApplicationExit;
 			if (e !=  null) {
 				e();
 			}
 		}
 		public void Fire_OnUCApplicationExit()
 		{
-			UCApplicationExit e = aid;
+			UCApplicationExit e = m_pApplicationExit;
 			if (e !=  null) {
 				e();
 			}
 		}
-		private UCCommandNotify aie;
+		private UCCommandNotify m_pCommandNotify;
 		public event UCCommandNotify OnUCCommandNotify {
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add {
-				aie = (UCCommandNotify)System.Delegate.Combine(aie, value);
+				m_pCommandNotify = (UCCommandNotify)System.Delegate.Combine(m_pCommandNotify, value);
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove {
-				aie = (UCCommandNotify)System.Delegate.Remove(aie, value);
+				m_pCommandNotify = (UCCommandNotify)System.Delegate.Remove(m_pCommandNotify, value);
 			}
 		}
-		protected void raise_OnUCCommandNotify(string value0, IntPtr value1, IntPtr value2)
+		protected void raise_OnUCCommandNotify(string strWndClassName, IntPtr hWnd, IntPtr CmdValue)
 		{
-			UCCommandNotify e = aie;
+			UCCommandNotify e = m_pCommandNotify;
 			if (e !=  null) {
-				e(value0, value1, value2);
+				e(strWndClassName, hWnd, CmdValue);
 			}
 		}
 		public void Fire_OnUCCommandNotify(string strWndClassName, IntPtr hWnd, IntPtr CmdValue)
 		{
-			UCCommandNotify e = aie;
+			UCCommandNotify e = m_pCommandNotify;
 			if (e !=  null) {
 				e(strWndClassName, hWnd, CmdValue);
 			}
@@ -104,32 +104,32 @@ namespace LyncPlus
 		{
 			return bstrUri;
 		}
-		private UC_Signin aif;
+		private UC_Signin m_pSignin;
 		public event UC_Signin OCOnSignin {
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add {
-				aif = (UC_Signin)System.Delegate.Combine(aif, value);
+				m_pSignin = (UC_Signin)System.Delegate.Combine(m_pSignin, value);
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove {
-				aif = (UC_Signin)System.Delegate.Remove(aif, value);
+				m_pSignin = (UC_Signin)System.Delegate.Remove(m_pSignin, value);
 			}
 		}
-		protected void raise_OCOnSignin(string value0, string value1)
+		protected void raise_OCOnSignin(string LoginName, string LoginUri)
 		{
-			UC_Signin e = aif;
-			if (e !=  null) {
-				e(value0, value1);
-			}
-		}
-		public void Fire_OnSignin(string LoginName, string LoginUri)
-		{
-			UC_Signin e = aif;
+			UC_Signin e = m_pSignin;
 			if (e !=  null) {
 				e(LoginName, LoginUri);
 			}
 		}
-		private UC_Signout aig;
+		public void Fire_OnSignin(string LoginName, string LoginUri)
+		{
+			UC_Signin e = m_pSignin;
+			if (e !=  null) {
+				e(LoginName, LoginUri);
+			}
+		}
+		private UC_Signout m_pSignout;
 		/// <summary>
 		/// The event and the Fire_OnSingnout spelling must stay in step with subscribers that use
 		/// these exact names.
@@ -137,23 +137,23 @@ namespace LyncPlus
 		public event UC_Signout OCOnSingnout {
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add {
-				aig = (UC_Signout)System.Delegate.Combine(aig, value);
+				m_pSignout = (UC_Signout)System.Delegate.Combine(m_pSignout, value);
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove {
-				aig = (UC_Signout)System.Delegate.Remove(aig, value);
+				m_pSignout = (UC_Signout)System.Delegate.Remove(m_pSignout, value);
 			}
 		}
 		protected void raise_OCOnSingnout()
 		{
-			UC_Signout e = aig;
+			UC_Signout e = m_pSignout;
 			if (e !=  null) {
 				e();
 			}
 		}
 		public void Fire_OnSingnout()
 		{
-			UC_Signout e = aig;
+			UC_Signout e = m_pSignout;
 			if (e !=  null) {
 				e();
 			}
@@ -180,9 +180,8 @@ namespace LyncPlus
 		/// </summary>
 		public unsafe UCIMWndExtender()
 		{
-			string szEmpty=new string('\0',0);
-			m_strSender=szEmpty;
-			m_strOfflineMsgFailedTips=szEmpty;
+			m_strSender="";
+			m_strOfflineMsgFailedTips="";
 			m_pCUCPlusIMWnd=null;
 			MessengerConversationWndAdvanced=null;
 		}
