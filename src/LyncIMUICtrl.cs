@@ -123,7 +123,7 @@ namespace LyncPlus
         /// Clean up any resources being used.
         /// </summary>
         /// 
-        private void Dispose2()
+        private void DisposeComponents()
         {
             if (components != null)
             {
@@ -166,7 +166,7 @@ namespace LyncPlus
             {
                 try
                 {
-                    Dispose2();
+                    DisposeComponents();
 
                 }
                 finally

@@ -112,11 +112,10 @@ namespace LyncPlus
 		private void LyncLocalHistoryCtrl_Created(object sender, EventArgs e)
 		{
 		}
-		void delete()
+		void DisposeComponents()
 		{
-			System.ComponentModel.Container container = components;
-			if(container != null) {
-				container.Dispose();
+			if(components != null) {
+				components.Dispose();
 			}
 		}
 
@@ -137,7 +136,7 @@ namespace LyncPlus
 		{
 			if(disposing == true) {
 				try {
-					delete();
+					DisposeComponents();
 				}
 				finally {
 					base.Dispose(true);

@@ -68,7 +68,7 @@ namespace LyncPlus
         /// Clean up any resources being used.
         /// </summary>
         /// 
-        private void Dispose2()
+        private void DisposeComponents()
         {
             if (components != null)
             {
@@ -158,7 +158,7 @@ namespace LyncPlus
             {
                 try
                 {
-                    Dispose2();
+                    DisposeComponents();
                 }
                 finally
                 {

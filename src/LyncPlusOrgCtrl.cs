@@ -49,7 +49,7 @@ namespace LyncPlus
         /// <summary>
         /// Clean up any resources being used.
         /// </summary>
-        private void Dispose2()
+        private void DisposeComponents()
         {
             if (components != null)
             {
@@ -142,7 +142,7 @@ namespace LyncPlus
             {
                 try
                 {
-                    Dispose2();
+                    DisposeComponents();
 
                 }
                 finally
