@@ -136,9 +136,8 @@ namespace LyncPlus
 		/// </summary>
 		public virtual void SignOut()
 		{
-			TangramFrame pOuterHostFrame = m_pOuterHostFrame;
-			if(pOuterHostFrame != null) {
-				pOuterHostFrame.Attach(false);
+			if(m_pOuterHostFrame != null) {
+				m_pOuterHostFrame.Attach(false);
 			}
 		}
 

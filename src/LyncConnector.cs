@@ -32,7 +32,7 @@ namespace LyncPlus
                     // in ConversationManager_ConversationRemoved, so the two lists must stay in
                     // step.
                     e.Conversation.ParticipantAdded += m_pParticipantCollectionAddEvent;
-                    e.Conversation.ParticipantRemoved += m_pParticipantCollectionRemovedEvent; ;
+                    e.Conversation.ParticipantRemoved += m_pParticipantCollectionRemovedEvent;
 
                 IntPtr ptr;
                 LyncClient pLyncClient = LyncClient.GetClient();
@@ -77,7 +77,7 @@ namespace LyncPlus
                     }
                 }
                 e.Conversation.ParticipantAdded -= m_pParticipantCollectionAddEvent;
-                e.Conversation.ParticipantRemoved -= m_pParticipantCollectionRemovedEvent; ;
+                e.Conversation.ParticipantRemoved -= m_pParticipantCollectionRemovedEvent;
             }
             catch (Exception ex)
             {
@@ -103,7 +103,7 @@ namespace LyncPlus
                 pInstanceMessageModality = ((InstantMessageModality)e.Participant.Modalities[ModalityTypes.InstantMessage]);
 
                 if (pInstanceMessageModality != null)
-                    pInstanceMessageModality.InstantMessageReceived += m_pMessageSentEvent; ;
+                    pInstanceMessageModality.InstantMessageReceived += m_pMessageSentEvent;
 
                 iCount = e.Participant.Conversation.Participants.Count;
 

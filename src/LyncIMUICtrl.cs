@@ -47,8 +47,7 @@ namespace LyncPlus
                 IntPtr pParentHandle;
                 IntPtr pFrameHandle;
                 // Reading Handle creates the window if it does not exist yet.
-                IntPtr pHandle = this.Handle;
-                pFrameHandle = pHandle;
+                pFrameHandle = this.Handle;
                 pParentHandle = GetParent(pFrameHandle);
                 if (pParentHandle != IntPtr.Zero)
                 {
@@ -106,10 +105,8 @@ namespace LyncPlus
         unsafe public void CloseConversation()
         {
             IntPtr nHandle;
-            IntPtr pHandle = this.Handle;
-            nHandle = pHandle;
             // Flag 2 asks for the root window, the top of the parent chain.
-            nHandle = GetAncestor(nHandle, 2);
+            nHandle = GetAncestor(this.Handle, 2);
             // Posting 16 asks the root window to close and returns without waiting for it.
             PostMessageW(nHandle, 16, 0, 0);
         }

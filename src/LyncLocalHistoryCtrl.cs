@@ -66,13 +66,11 @@ namespace LyncPlus
 		[System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Flags=System.Security.Permissions.SecurityPermissionFlag.UnmanagedCode)]
 		protected override void WndProc(ref Message m)
 		{
-			int wParam;
 			switch (m.Msg) {
 				// Custom message: a WParam of 2012 loads multi-member groups ordered by member
 				// count then names; any other value reruns m_strSQL.
 				case 0x1475:
-					IntPtr ww = m.WParam;
-					if (ww.ToInt32() == 2012) {
+					if (m.WParam.ToInt32() == 2012) {
 					RefreshData("select * from GroupInfo where membercount>1 order by membercount, Names");
 					}
 					else
@@ -82,9 +80,7 @@ namespace LyncPlus
 					break;
 				// Custom scroll message: WParam is x and LParam is y.
 				case 0x1476:
-					IntPtr lp = m.LParam;
-					wParam = (int)m.WParam;
-					ScrollTo2(wParam, lp.ToInt32());
+					ScrollTo2((int)m.WParam, m.LParam.ToInt32());
 					break;
 
 			}
@@ -126,9 +122,8 @@ namespace LyncPlus
 		private void LyncLocalHistoryCtrl_Destroyed(object sender, EventArgs e)
 		{
 			if (m_bMainWndCtrl== false) {
-				LyncplusConversationCtrl pLyncplusIMCtrl = this.m_pLyncplusIMCtrl;
-				if(pLyncplusIMCtrl != null) {
-					pLyncplusIMCtrl.LocalHistoryCtrl = null;
+				if(m_pLyncplusIMCtrl != null) {
+					m_pLyncplusIMCtrl.LocalHistoryCtrl = null;
 				}
 			}
 		}

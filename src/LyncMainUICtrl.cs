@@ -79,8 +79,7 @@ namespace LyncPlus
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
         unsafe protected override void WndProc(ref Message m)
         {
-            int iNotify = m.Msg;
-            switch (iNotify)
+            switch (m.Msg)
             {
                 case 0x1471:
                     UpdateGroupInfo();
@@ -93,10 +92,9 @@ namespace LyncPlus
                     break;
                 case 0x1575:
                     {
-                        IntPtr ptr3 = m.LParam;
                         // LParam must point to a PresenceInfo struct valid for the duration of
                         // this synchronous call.
-                        PresenceInfo* presencePtr = (PresenceInfo*)ptr3.ToInt64();
+                        PresenceInfo* presencePtr = (PresenceInfo*)m.LParam;
                         // Peers at or above 0x6844 are ignored, so their strings are never read.
                         if (presencePtr->iPeer < 0x6844)
                         {

@@ -77,8 +77,7 @@ namespace LyncPlus
 				if(pInstantMessageModal != null &&
 					(pInstantMessageModal.CanInvoke(ModalityAction.SendInstantMessage)== true)) {
 					AsyncCallback pCallback = SendMessageCallbackW;
-					var pMsgComplete = pInstantMessageModal.
-						BeginSendMessage(payload, pCallback, m_pHostConversation);
+					pInstantMessageModal.BeginSendMessage(payload, pCallback, m_pHostConversation);
 				}
 
 			}
@@ -129,7 +128,6 @@ namespace LyncPlus
 			try {
 				if(ar.IsCompleted == true) {
 					ConversationWindow pConverWin = (ConversationWindow)ar.AsyncState;
-					WindowHandle * hwnd=(WindowHandle *)(int)pConverWin.Handle.ToInt64();
 					pConverWin.EndOpenExtensibilityWindow(ar);
 				}
 			}

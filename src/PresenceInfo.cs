@@ -18,11 +18,4 @@ namespace LyncPlus
 	public struct CUCPlusIMWnd
 	{
 	}
-
-	/// <summary>
-	/// A native window, known here only by pointer.
-	/// </summary>
-	public struct WindowHandle
-	{
-	}
 }
