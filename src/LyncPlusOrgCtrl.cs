@@ -26,7 +26,7 @@ namespace LyncPlus
                 // The most recently constructed instance replaces any earlier one in this shared
                 // slot.
                 LyncCLRConnector.LyncPlusOrgObj = this;
-                m_pLyncActionMenuObjDictionary = new Dictionary<string, string>();
+                m_pUIScriptDictionary = new Dictionary<string, string>();
 
                 this.HandleDestroyed += new System.EventHandler(this.LyncPlusOrgCtrl_HandleDestroyed);
                 bSuccess = true;
@@ -59,7 +59,7 @@ namespace LyncPlus
 
         #region Component Designer generated code
 
-        private Dictionary<String, String> m_pLyncActionMenuObjDictionary;
+        private Dictionary<String, String> m_pUIScriptDictionary;
         public virtual void OnMenuNotify()
         {
 
@@ -69,7 +69,7 @@ namespace LyncPlus
         {
             String strMenuScript = "";
             // A missing key gives an empty string rather than null or an exception.
-            if (m_pLyncActionMenuObjDictionary.TryGetValue(strKey, out strMenuScript) == false)
+            if (m_pUIScriptDictionary.TryGetValue(strKey, out strMenuScript) == false)
                 return ("");
             return (strMenuScript);
         }
@@ -78,8 +78,8 @@ namespace LyncPlus
             String strMenuScript = "";
             // Write-once: a value is stored only if the key is absent, so later sets for an
             // existing key are ignored. A null key throws.
-            if (m_pLyncActionMenuObjDictionary.TryGetValue(strKey, out strMenuScript) == false)
-                m_pLyncActionMenuObjDictionary[strKey] = strVal;
+            if (m_pUIScriptDictionary.TryGetValue(strKey, out strMenuScript) == false)
+                m_pUIScriptDictionary[strKey] = strVal;
         }
 
         [System.Runtime.CompilerServices.IndexerName("UserData")]
@@ -129,7 +129,7 @@ namespace LyncPlus
             {
                 disposable.Dispose();
             }
-            IDisposable disposable2 = m_pLyncActionMenuObjDictionary as IDisposable;
+            IDisposable disposable2 = m_pUIScriptDictionary as IDisposable;
             if (disposable2 != null)
             {
                 disposable2.Dispose();

@@ -805,7 +805,7 @@ namespace LyncPlus
                 contextMenuStripCon.Items.AddRange(items);
                 int begIndex = 0;
                 string[] strArrPara;
-                int responseError;
+                int itemIndex;
                 //获取菜单
                 int indxTrue = 0;
                 while (result.IndexOf("<Action>") >= 0)
@@ -837,10 +837,10 @@ namespace LyncPlus
                     int intICO = result.IndexOf("</Image>") - begIndex;
                     strLabelICO = result.Substring(strLabelICO.Length + begIndex, intICO - strLabelICO.Length);
                     strArrPara = new string[] { strLabelClassName, strLabelMethodName, strLabelError };
-                    responseError = indxTrue + 3;
-                    contextMenuStripCon.Items[responseError].Tag = strArrPara;
+                    itemIndex = indxTrue + 3;
+                    contextMenuStripCon.Items[itemIndex].Tag = strArrPara;
                     if (File.Exists(Application.StartupPath + "/image/" + strLabelICO))
-                        contextMenuStripCon.Items[responseError].Image = new Bitmap(Application.StartupPath + "/image/" + strLabelICO);
+                        contextMenuStripCon.Items[itemIndex].Image = new Bitmap(Application.StartupPath + "/image/" + strLabelICO);
                     result = result.Substring(result.IndexOf("</Action>") + strLabelActionLength);
                     ++indxTrue;
                 }
@@ -1330,19 +1330,18 @@ namespace LyncPlus
             //处理返回数据
             try
             {
-                string sendUrl = "";
-                string methodName = sendUrl;
-                string url = methodName;
-                string syn = methodName;
+                string strClassName = "";
+                string strMethodName = strClassName;
+                string strError = strClassName;
                 //如果数组长度为3
                 if (strArrPara.Length == 3)
                 {
-                    methodName = strArrPara[0];
-                    url = strArrPara[1];
-                    syn = strArrPara[2];
+                    strClassName = strArrPara[0];
+                    strMethodName = strArrPara[1];
+                    strError = strArrPara[2];
                 }
                 //rClass,assembly
-                mclassName = methodName.Substring(0, methodName.IndexOf(','));
+                mclassName = strClassName.Substring(0, strClassName.IndexOf(','));
                 if (dicMemberInfo.ContainsKey(mclassName))
                 {
                     strPasa = "";
@@ -1357,12 +1356,12 @@ namespace LyncPlus
                 }
                 else
                 {
-                    ObjAssemblyEx = Assembly.Load(methodName.Substring(methodName.LastIndexOf(',') + 1));
+                    ObjAssemblyEx = Assembly.Load(strClassName.Substring(strClassName.LastIndexOf(',') + 1));
                     mthodClass = ObjAssemblyEx.GetType(mclassName, true, true);
                     objInstance = Activator.CreateInstance(mthodClass);
                     readClass = "";
                     strs = new object[] { readClass };
-                    objMethodEx = mthodClass.GetMethod(url);
+                    objMethodEx = mthodClass.GetMethod(strMethodName);
                     dicMemberInfo.Add(mclassName, objMethodEx);
                     strResultEx = objMethodEx.Invoke(objInstance, strs).ToString();
                     int iLength = strResultEx.Length;

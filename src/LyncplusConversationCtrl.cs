@@ -28,15 +28,15 @@ namespace LyncPlus
 		[System.Runtime.CompilerServices.IndexerName("UsersData")]
 		public string this[string strKey]  {
 		    get 	{
-				string value_1;
-				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out value_1))) {
+				string strValue;
+				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out strValue))) {
 					return "";
 				}
-				return value_1;
+				return strValue;
 			}
 		    set 			{
-				string value_1;
-				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out value_1))) {
+				string strValue;
+				if(!(m_pLyncPlusInfoDictionary.TryGetValue(strKey, out strValue))) {
 					m_pLyncPlusInfoDictionary[strKey]=value;
 				}
 			}
