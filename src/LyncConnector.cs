@@ -94,8 +94,6 @@ namespace LyncPlus
 
                 String strHashId = e.Participant.Contact.Uri;
                 int iCount;
-                LyncConversation pLyncIM;
-                pLyncIM = null;
 
 
                 // Subscribing here means one handler per participant modality, so a participant

@@ -122,12 +122,10 @@ namespace LyncPlus
             {
                 int begIndex = 0;
                 string beforUrl;
-                string ContractUrl;
                 //初始化用的实体类，利用这个类来构造一个树节点
                 List<OrganizationDM> listInitOrg;
                 OrganizationDM perOrg;
                 int begIndexOrgId;
-                string orgIdxml;
                 //组织机构关键字
                 string strOrgLabelId = "<OrgId>";
                 string strOrgLabelParentId = "<OrgParentId>";
@@ -142,7 +140,6 @@ namespace LyncPlus
                 string orgStrUrl;
                 int i, j;
                 string nextUrl;
-                string[] endOrgFlag;
                 string lastUrl;
                 //如果是群控件
                 if (m_bGroupCtrl == true)
@@ -472,9 +469,6 @@ namespace LyncPlus
                     List<TreeNode> listBefore;
                     List<TreeNode> listMiddle;
                     TreeNode begNode;
-                    TreeNode endNode;
-                    TreeNode treNode;
-                    TreeNode treNp;
                     TreeNode initNode;
                     Point point = LyncPlusOrganTreeCtrl.Location;
                     Point DownPoint = point;
@@ -1142,17 +1136,12 @@ namespace LyncPlus
             strUser = "<Users>";
             string strLeft;
             string strRight;
-            TreeNode treenode;
-            string strUserName;
             int iINDEX;
             string strUserNo;
             int iLabelLength;
             string strUserTemp;
             int iUserTempLength;
             string strUserMobile;
-            int iUserMobileLength;
-            string strResult;
-            int iResultLength;
             if (listNodes.MSRightlstTreeNodes.Count > 0)
             {
                 if (listNodes.MSRightlstTreeNodes.Count > 1)
@@ -1217,32 +1206,20 @@ namespace LyncPlus
         /// <returns>返回以分号分隔的邮件地址</returns>
         private string GetNodesOCEmail()
         {
-            string strUser;
             string strLabelOCEmail = "<ContactEmail>";
             int iLabelLength = strLabelOCEmail.Length;
-            strUser = "";
             string strLeft;
-            string iINDEX;
-            TreeNode treenode;
-            string strLabelLeft;
             string strRight;
             int strINDEX;
-            string strLabelRight;
-            int strLabelLength;
             string strEmailTemp;
-            int iEmailTempIndex;
             string strLabelTemp;
-            int iLabelTempLength;
             string strEmail;
             int iEmailIndex;
             string strLabelEmail;
-            int iLabelEmailLength;
             string strEmailUser = "";
             int iEmailUserIndex;
             string strEMAILTEMP;
-            int iEMALLTempIndex;
             string strEmailPublic;
-            int iEmailPublicIndex;
             if (listNodes.MSRightlstTreeNodes.Count > 0)
             {
                 if (listNodes.MSRightlstTreeNodes.Count > 1)
@@ -1312,17 +1289,11 @@ namespace LyncPlus
             MethodInfo objMethodEx;
             string strResultEx;
             object[] parameters;
-            string strResult;
             object[] strs;
-            string strResultMessage;
-            object[] ObjParaEx;
             string strPasa;
             object objInstance;
             Assembly ObjAssemblyEx = null;
-            ObjParaEx = null;
-            strResult = null;
             parameters = null;
-            strResultMessage = null;
             strs = null;
             strResultEx = null;
             objMethodEx = null;
@@ -1404,13 +1375,8 @@ namespace LyncPlus
         private void AddConForSub(List<TreeNode> lstConsForSub, bool ISAddOrNot)
         {
             bool IsDoIt = true;
-            Icon[] imglist = null;
-            TreeNode[] nodes;
-            IEnumerator ienum1, ienum2;
-            int i, j, intStatus;
-            Icon icon;
-            string[] conStr;
-            string result, result2, nodesOCAccount, temp, tempOCAccount;
+            int i, j;
+            string result;
             int begIndex;
             string strLabelOCAccount = "<ContactOCAccount>";
             int intContactOCAccountLength = strLabelOCAccount.Length;
@@ -1418,27 +1384,13 @@ namespace LyncPlus
             int intSipLength;
             string strStatus;
             string strLeft;
-            string strContent;
-            string strRight;
-            Bitmap bitPic;
-            Image img;
-            string strLabelContent;
             Bitmap bitPicIcon;
             Bitmap bitPicTmp;
-            int iIndex;
-            string strInfo;
-            int iLabelLength;
-            string strIconStr;
-            Icon imgTemp;
-            Image objImgTemp;
-            int intStatustemp;
             string strUser;
-            string strSip;
             int intIndexLenth;
             string strIndexOC;
             Image imgIcon;
             string resultContract;
-            int intFriendsNumber;
             LyncClient lc;
             if (ISAddOrNot)
             {
@@ -1605,21 +1557,15 @@ namespace LyncPlus
         {
             bool IsDoIt = true;
             int j, i;
-            string strUser, strSip;
+            string strUser;
             int begIndex;
             string strLabelOCAccount = "<ContactOCAccount>";
             int intContactOCAccountLength = strLabelOCAccount.Length;
-            int intIndex;
-            string strLabelLeft;
-            string strLeft;
-            string strLabelRight;
-            int intLabelIndex;
             string strRight;
             TreeNode treeNode;
             object info;
             Image img;
             Image imgIcon;
-            Bitmap bitPic;
             Bitmap bitPicIcon;
             Bitmap bitPicTmp;
             LyncClient lc = LyncClient.GetClient();
@@ -1881,7 +1827,6 @@ namespace LyncPlus
                 if (strData.Substring(0, 36) == "3827329D-8575-4344-8597-421720351D5E")
                 {
                     Contact contact;
-                    string note;
                     //过滤数据数据
                     string strLabelOCAccount = "<ContactOCAccount>";
                     int intContactOCAccountLength = strLabelOCAccount.Length;
