@@ -238,15 +238,15 @@ namespace LyncPlus
                                     begIndex = orgUrl.IndexOf("<OrgId>");
                                     int indexLower = orgUrl.IndexOf("</OrgId>") - begIndex;
                                     //获取节点ID
-                                    string start = orgUrl.Substring(strOrgLabelId.Length + begIndex, indexLower - strOrgLabelId.Length);
+                                    string strId = orgUrl.Substring(strOrgLabelId.Length + begIndex, indexLower - strOrgLabelId.Length);
                                     begIndex = orgUrl.IndexOf("<OrgName>");
                                     indexLower = orgUrl.IndexOf("</OrgName>") - begIndex;
                                     //获取文本
-                                    string end = orgUrl.Substring(strOrgLabelOrgName.Length + begIndex, indexLower - strOrgLabelOrgName.Length);
+                                    string strName = orgUrl.Substring(strOrgLabelOrgName.Length + begIndex, indexLower - strOrgLabelOrgName.Length);
                                     //添加到指定节点上
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(start, end, 0).Nodes.Add("temp", "Please wait,  Loading...");
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(strId, strName, 0).Nodes.Add("temp", "Please wait,  Loading...");
                                     //设置选中图标
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[start].SelectedImageIndex = 0;
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strId].SelectedImageIndex = 0;
                                     lastUrl = orgUrl.Substring(orgUrl.IndexOf("</Org>") + 1);
                                     orgUrl = lastUrl.Substring(prOrg.Length);
                                     ++index;
@@ -259,21 +259,21 @@ namespace LyncPlus
                                     begIndex = orgUrl.IndexOf("<ContactId>");
                                     int indexLower = orgUrl.IndexOf("</ContactId>") - begIndex;
                                     //获取联系人ID
-                                    string start = orgUrl.Substring(strContactLabelId.Length + begIndex, indexLower - strContactLabelId.Length);
+                                    string strId = orgUrl.Substring(strContactLabelId.Length + begIndex, indexLower - strContactLabelId.Length);
                                     begIndex = orgUrl.IndexOf("<ContactName>");
                                     indexLower = orgUrl.IndexOf("</ContactName>") - begIndex;
                                     //获取联系人的姓名
-                                    string end = orgUrl.Substring(strContactLabelnName.Length + begIndex, indexLower - strContactLabelnName.Length);
+                                    string strName = orgUrl.Substring(strContactLabelnName.Length + begIndex, indexLower - strContactLabelnName.Length);
                                     begIndex = orgUrl.IndexOf("<ConInfo>");
                                     indexLower = orgUrl.IndexOf("</ConInfo>") - begIndex;
                                     //获取联系人的Info
-                                    string last = orgUrl.Substring(strContactLabelInfo.Length + begIndex, indexLower - strContactLabelInfo.Length);
+                                    string strInfo = orgUrl.Substring(strContactLabelInfo.Length + begIndex, indexLower - strContactLabelInfo.Length);
                                     //加载到指定的树节点
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(start, end, 2);
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(strId, strName, 2);
                                     //设置人员图标
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[start].SelectedImageIndex = 2;
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strId].SelectedImageIndex = 2;
                                     //自定义节点数据
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[start].Tag = "3827329D-8575-4344-8597-421720351D5E," + last;
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strId].Tag = "3827329D-8575-4344-8597-421720351D5E," + strInfo;
                                     orgUrl = orgUrl.Substring(orgUrl.IndexOf("</Con>") + 6);
                                     ++num;
                                 }
@@ -293,9 +293,9 @@ namespace LyncPlus
                                     begIndex = orgStrUrl.IndexOf("<OrgName>");
                                     indexLower = orgStrUrl.IndexOf("</OrgName>") - orgStrUrl.IndexOf("<OrgName>");
                                     //获取节点的文本
-                                    string end = orgStrUrl.Substring(strOrgLabelOrgName.Length + begIndex, indexLower - strOrgLabelOrgName.Length);
+                                    string strName = orgStrUrl.Substring(strOrgLabelOrgName.Length + begIndex, indexLower - strOrgLabelOrgName.Length);
                                     //添加到指定节点上
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(nextUrl, end, 0).Nodes.Add("temp", "Please wait,  Loading...");
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(nextUrl, strName, 0).Nodes.Add("temp", "Please wait,  Loading...");
                                     InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[nextUrl].SelectedImageIndex = 0;
                                     orgStrUrl = orgStrUrl.Substring(orgStrUrl.IndexOf("</Org>") + 6);
                                     ++index;
@@ -307,21 +307,21 @@ namespace LyncPlus
                                     //获取联系人ID
                                     begIndex = orgStrUrl.IndexOf("<ContactId>");
                                     int indexLower = orgStrUrl.IndexOf("</ContactId>") - begIndex;
-                                    string start = orgStrUrl.Substring(strContactLabelId.Length + begIndex, indexLower - strContactLabelId.Length);
+                                    string strId = orgStrUrl.Substring(strContactLabelId.Length + begIndex, indexLower - strContactLabelId.Length);
                                     begIndex = orgStrUrl.IndexOf("<ContactName>");
                                     indexLower = orgStrUrl.IndexOf("</ContactName>") - begIndex;
                                     //获取联系人的姓名
-                                    string end = orgStrUrl.Substring(strContactLabelnName.Length + begIndex, indexLower - strContactLabelnName.Length);
+                                    string strName = orgStrUrl.Substring(strContactLabelnName.Length + begIndex, indexLower - strContactLabelnName.Length);
                                     begIndex = orgStrUrl.IndexOf("<ConInfo>");
                                     indexLower = orgStrUrl.IndexOf("</ConInfo>") - begIndex;
                                     //获取联系人的Info
-                                    string last = orgStrUrl.Substring(strContactLabelInfo.Length + begIndex, indexLower - strContactLabelInfo.Length);
+                                    string strInfo = orgStrUrl.Substring(strContactLabelInfo.Length + begIndex, indexLower - strContactLabelInfo.Length);
                                     //加载到指定的树节点
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(start, end, 2);
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(strId, strName, 2);
                                     //设置人员图标
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[start].SelectedImageIndex = 2;
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strId].SelectedImageIndex = 2;
                                     //自定义节点数据
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[start].Tag = "3827329D-8575-4344-8597-421720351D5E," + last + "";
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strId].Tag = "3827329D-8575-4344-8597-421720351D5E," + strInfo + "";
                                     orgStrUrl = orgStrUrl.Substring(orgStrUrl.IndexOf("</Con>") + 6);
                                     ++num;
                                 }
@@ -353,16 +353,16 @@ namespace LyncPlus
                 string strOrg;
                 int i,j;
                 string strId;
-                string end;
+                string strName;
                 int intColonIndex;
                 string strOrgLabelId = "<OrgId>";
                 string strOrgLabelOrgName = "<OrgName>";
                 string strContactLabelId = "<ContactId>";
                 string strContactLabelName = "<ContactName>";
                 string strContactLabelInfo = "<ConInfo>";
-                string strUrlBuild;
-                string beforUrl;
-                string ContractUrl;
+                string strContactId;
+                string strContactName;
+                string strContactInfo;
                 try
                 {
                     //计算开始索引值
@@ -375,12 +375,12 @@ namespace LyncPlus
                         strId = strResult.Substring(strOrgLabelId.Length + begIndex, OrgLength - strOrgLabelId.Length);
                         begIndex = strResult.IndexOf("<OrgName>");
                         OrgLength = strResult.IndexOf("</OrgName>") - begIndex;
-                        end = strResult.Substring(strOrgLabelOrgName.Length + begIndex, OrgLength - strOrgLabelOrgName.Length);
+                        strName = strResult.Substring(strOrgLabelOrgName.Length + begIndex, OrgLength - strOrgLabelOrgName.Length);
                         begIndex = strResult.IndexOf("<UIInfo>");
                         intColonIndex = strResult.IndexOf("</UIInfo>") - begIndex;
                         string lastChild = strResult.Substring("<UIInfo>".Length + begIndex, intColonIndex - "<UIInfo>".Length);
                         //添加子节点
-                        pTreeNode.Nodes.Add(strId, end, 0).Nodes.Add("temp", "Loading please wait ...");
+                        pTreeNode.Nodes.Add(strId, strName, 0).Nodes.Add("temp", "Loading please wait ...");
                         //设置选中图标
                         pTreeNode.Nodes[strId].SelectedImageIndex = 0;
                         strOrg = strResult.Substring(strResult.IndexOf("</Org>") + 6);
@@ -393,49 +393,49 @@ namespace LyncPlus
                         //获取联系人ID
                         begIndex = strResult.IndexOf("<ContactId>");
                         int conLength = strResult.IndexOf("</ContactId>") - begIndex;
-                        strUrlBuild = strResult.Substring(strContactLabelId.Length + begIndex, conLength - strContactLabelId.Length);
+                        strContactId = strResult.Substring(strContactLabelId.Length + begIndex, conLength - strContactLabelId.Length);
                         begIndex = strResult.IndexOf("<ContactName>");
                         intColonIndex = strResult.IndexOf("</ContactName>") - begIndex;
                         //获取联系人的姓名
-                        beforUrl = strResult.Substring(strContactLabelName.Length + begIndex, intColonIndex - strContactLabelName.Length);
+                        strContactName = strResult.Substring(strContactLabelName.Length + begIndex, intColonIndex - strContactLabelName.Length);
                         begIndex = strResult.IndexOf("<ConInfo>");
                         intColonIndex = strResult.IndexOf("</ConInfo>") - begIndex;
                         //获取联系人的Info
-                        ContractUrl = strResult.Substring(strContactLabelInfo.Length + begIndex, intColonIndex - strContactLabelInfo.Length);
+                        strContactInfo = strResult.Substring(strContactLabelInfo.Length + begIndex, intColonIndex - strContactLabelInfo.Length);
                         //加载到指定的树节点
-                        pTreeNode.Nodes.Add(strUrlBuild, beforUrl);
+                        pTreeNode.Nodes.Add(strContactId, strContactName);
                         if (SubscriptedContact != null)
                         {
                             if (SubscriptedContact.Count > 0)
                             {
                                 for (j = 0; j < SubscriptedContact.Count; j++)
                                 {
-                                    if (SubscriptedContact[j].Name == pTreeNode.Nodes[strUrlBuild].Name)
+                                    if (SubscriptedContact[j].Name == pTreeNode.Nodes[strContactId].Name)
                                     {
-                                        pTreeNode.Nodes[strUrlBuild].ImageIndex = SubscriptedContact[j].ImageIndex;
-                                        pTreeNode.Nodes[strUrlBuild].SelectedImageIndex = SubscriptedContact[j].SelectedImageIndex;
+                                        pTreeNode.Nodes[strContactId].ImageIndex = SubscriptedContact[j].ImageIndex;
+                                        pTreeNode.Nodes[strContactId].SelectedImageIndex = SubscriptedContact[j].SelectedImageIndex;
                                         j = SubscriptedContact.Count;
                                     }
                                     else
                                     {
-                                        pTreeNode.Nodes[strUrlBuild].ImageIndex = 2;
-                                        pTreeNode.Nodes[strUrlBuild].SelectedImageIndex = 2;
+                                        pTreeNode.Nodes[strContactId].ImageIndex = 2;
+                                        pTreeNode.Nodes[strContactId].SelectedImageIndex = 2;
                                     }
                                 }
                             }
                             else
                             {
-                                pTreeNode.Nodes[strUrlBuild].ImageIndex = 2;
-                                pTreeNode.Nodes[strUrlBuild].SelectedImageIndex = 2;
+                                pTreeNode.Nodes[strContactId].ImageIndex = 2;
+                                pTreeNode.Nodes[strContactId].SelectedImageIndex = 2;
                             }
                         }
                         else
                         {
-                            pTreeNode.Nodes[strUrlBuild].ImageIndex = 2;
-                            pTreeNode.Nodes[strUrlBuild].SelectedImageIndex = 2;
+                            pTreeNode.Nodes[strContactId].ImageIndex = 2;
+                            pTreeNode.Nodes[strContactId].SelectedImageIndex = 2;
                         }
                         //自定义节点数据
-                        pTreeNode.Nodes[strUrlBuild].Tag = "3827329D-8575-4344-8597-421720351D5E," + ContractUrl;
+                        pTreeNode.Nodes[strContactId].Tag = "3827329D-8575-4344-8597-421720351D5E," + strContactInfo;
                         strResult = strResult.Substring(strResult.IndexOf("</Con>") + 6);
                         ++i;
                     }
@@ -469,34 +469,34 @@ namespace LyncPlus
                     List<TreeNode> listBefore;
                     List<TreeNode> listMiddle;
                     TreeNode begNode;
-                    TreeNode initNode;
+                    TreeNode lastNode;
                     Point point = LyncPlusOrganTreeCtrl.Location;
                     Point DownPoint = point;
                     FirstNode = LyncPlusOrganTreeCtrl.GetNodeAt(point);//第一个节点
                     //计算控件底部的Y坐标：控件的Y坐标 + 控件的Height
                     DownPoint.Y = LyncPlusOrganTreeCtrl.ClientSize.Height + DownPoint.Y;
-                    initNode = LyncPlusOrganTreeCtrl.GetNodeAt(DownPoint);//最后一个节点 
+                    lastNode = LyncPlusOrganTreeCtrl.GetNodeAt(DownPoint);//最后一个节点 
                     if (FirstNode.PrevNode != null)
                     {
                         FirstNode = FirstNode.PrevNode;
                     }
-                    if (initNode != null)
+                    if (lastNode != null)
                     {
-                        if (initNode.NextNode != null)
-                            initNode = initNode.NextNode;
+                        if (lastNode.NextNode != null)
+                            lastNode = lastNode.NextNode;
                     }
                     else
                     {
                         GetLastExPandNode(LyncPlusOrganTreeCtrl.Nodes[LyncPlusOrganTreeCtrl.Nodes.Count - 1]);
-                        initNode = LastExPandNode;
+                        lastNode = LastExPandNode;
                     }
-                    if ((FirstNode != null) || (initNode != null))
+                    if ((FirstNode != null) || (lastNode != null))
                     {
                         listVisNodes = new List<TreeNode>();
                         begNode = FirstNode;
                         int index = 0;
                         //计算两个节点之间有几个节点
-                        while (begNode != initNode && begNode.NextVisibleNode != null)
+                        while (begNode != lastNode && begNode.NextVisibleNode != null)
                         {
                             if (begNode.Tag  != null)
                             {
@@ -508,9 +508,9 @@ namespace LyncPlus
                             begNode = begNode.NextVisibleNode;
                             ++index;
                         }
-                        if (initNode.Tag != null && initNode.Tag.ToString().Substring(0, 36) == "3827329D-8575-4344-8597-421720351D5E")
+                        if (lastNode.Tag != null && lastNode.Tag.ToString().Substring(0, 36) == "3827329D-8575-4344-8597-421720351D5E")
                         {
-                            listVisNodes.Add(initNode);
+                            listVisNodes.Add(lastNode);
                         }
                         
                         if (listVisNodes != null)
