@@ -1374,7 +1374,6 @@ namespace LyncPlus
         #region "添加联系人订阅"
         private void AddConForSub(List<TreeNode> lstConsForSub, bool ISAddOrNot)
         {
-            bool IsDoIt = true;
             int i, j;
             string result;
             int begIndex;
@@ -1522,7 +1521,7 @@ namespace LyncPlus
                 int iLabelLengths = labesStr.IndexOf("</ContactOCAccount>") - intContactOCAccountLength;
                 string strContenttemp = labesStr.Substring(labesStr.IndexOf("<ContactOCAccount>") + intContactOCAccountLength, iLabelLengths - labesStr.IndexOf("<ContactOCAccount>"));
                 listNodes.lstSubscibe.Remove(lstConsNode);
-                if (m_pTreeNodeDictionary.ContainsKey("sip:" + strContenttemp) == IsDoIt)
+                if (m_pTreeNodeDictionary.ContainsKey("sip:" + strContenttemp) == true)
                 {
                     m_pTreeNodeDictionary.Remove("sip:" + strContenttemp);
                 }
@@ -1555,7 +1554,6 @@ namespace LyncPlus
         #region "侦听联系人呈现状态改变"
         public override void ContactInformationChanged(int Availability, string PresenceInfo, string DisplayName, string SipCount)
         {
-            bool IsDoIt = true;
             int j, i;
             string strUser;
             int begIndex;
@@ -1573,12 +1571,11 @@ namespace LyncPlus
             {
                 if (SipCount != null)
                 {
-                    if (m_pTreeNodeDictionary.ContainsKey(SipCount) == IsDoIt)
+                    if (m_pTreeNodeDictionary.ContainsKey(SipCount) == true)
                     {
                         treeNode = m_pTreeNodeDictionary[SipCount];
                         j = 0;
-                        int iStatus = Convert.ToInt32(Availability);
-                        switch (Convert.ToInt32(Availability))
+                        switch (Availability)
                         {
                             case 0:
                                 {
