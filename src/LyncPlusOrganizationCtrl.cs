@@ -1293,11 +1293,6 @@ namespace LyncPlus
             string strPasa;
             object objInstance;
             Assembly ObjAssemblyEx = null;
-            parameters = null;
-            strs = null;
-            strResultEx = null;
-            objMethodEx = null;
-            objInstance = null;
             //处理返回数据
             try
             {
@@ -1317,9 +1312,7 @@ namespace LyncPlus
                 {
                     strPasa = "";
                     parameters = new object[] { strPasa };
-                    strUserNoEx = "";
                     strUserNoEx = dicMemberInfo[mclassName].Invoke(null, parameters).ToString();
-                    int Length = strUserNoEx.Length;
                     this.contextMenuStripCon.Items.Clear();
                     this.contextMenuStripCon.Items.Add(this.sendImStrip);
                     this.contextMenuStripCon.Items.Add(this.sendEmailStrip);
@@ -1335,7 +1328,6 @@ namespace LyncPlus
                     objMethodEx = mthodClass.GetMethod(strMethodName);
                     dicMemberInfo.Add(mclassName, objMethodEx);
                     strResultEx = objMethodEx.Invoke(objInstance, strs).ToString();
-                    int iLength = strResultEx.Length;
                     this.contextMenuStripCon.Items.Clear();
                     this.contextMenuStripCon.Items.Add(this.sendImStrip);
                     this.contextMenuStripCon.Items.Add(this.sendEmailStrip);
@@ -1649,7 +1641,6 @@ namespace LyncPlus
                 strRight = equalTo.Substring(equalTo.IndexOf("<ContactOCAccount>") + begIndex, ttIndex - equalTo.IndexOf("<ContactOCAccount>"));
                 if (strRight == SipCount.Substring(4))
                 {
-                    string equalNode = SipCount.Substring(4);
                     TreeNode equalResultNode = listNodes.beforeTreeNodes[i];
                     j = 0;
                     switch (Availability)
