@@ -35,7 +35,7 @@ namespace LyncPlus
 		private static LyncPlusOrgCtrl m_pLyncPlusOrgCtrl =null;
 		private static int m_nGroupCount =0;
 		/// <summary>
-		/// Starts at 1; nothing shown changes it.
+		/// Starts at 1; nothing changes it.
 		/// </summary>
 		int m_nCallState=1;
 		string m_strCurSip;
