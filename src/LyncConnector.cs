@@ -47,7 +47,6 @@ namespace LyncPlus
             }
             catch (Exception ex)
             {
-                String mes = ex.Message;
             }
         }
         private void ConversationManager_ConversationRemoved(Object sender, ConversationManagerEventArgs e)
