@@ -139,7 +139,7 @@ namespace LyncPlus
                 string orgUrl;
                 string orgStrUrl;
                 int i, j;
-                string nextUrl;
+                string strOrgId;
                 string lastUrl;
                 //如果是群控件
                 if (m_bGroupCtrl == true)
@@ -289,14 +289,14 @@ namespace LyncPlus
                                     begIndex = orgStrUrl.IndexOf("<OrgId>");
                                     int indexLower = orgStrUrl.IndexOf("</OrgId>") - begIndex;
                                     //获取节点ID
-                                    nextUrl = orgStrUrl.Substring(strOrgLabelId.Length + begIndex, indexLower - strOrgLabelId.Length);
+                                    strOrgId = orgStrUrl.Substring(strOrgLabelId.Length + begIndex, indexLower - strOrgLabelId.Length);
                                     begIndex = orgStrUrl.IndexOf("<OrgName>");
                                     indexLower = orgStrUrl.IndexOf("</OrgName>") - orgStrUrl.IndexOf("<OrgName>");
                                     //获取节点的文本
                                     string strName = orgStrUrl.Substring(strOrgLabelOrgName.Length + begIndex, indexLower - strOrgLabelOrgName.Length);
                                     //添加到指定节点上
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(nextUrl, strName, 0).Nodes.Add("temp", "Please wait,  Loading...");
-                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[nextUrl].SelectedImageIndex = 0;
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes.Add(strOrgId, strName, 0).Nodes.Add("temp", "Please wait,  Loading...");
+                                    InitTreeNode[listInitOrg[orgIndex].OrgId].Nodes[strOrgId].SelectedImageIndex = 0;
                                     orgStrUrl = orgStrUrl.Substring(orgStrUrl.IndexOf("</Org>") + 6);
                                     ++index;
                                 }
